@@ -30,6 +30,7 @@ namespace EvroRel
         {
             stopwatch.Start();
             Thread thread = new Thread(TimerThread);
+            thread.IsBackground = true;
             thread.Start();
         }
 
