@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 using EvroRel;
@@ -11,8 +12,9 @@ namespace Tests
         public void TicksArriveAfterStartAndCeaseAfterStop()
         {
             int ticks = 0;
+            Thread ticking = null;
             var timer = new HighResolutionTimer { Interval = 10 };
-            timer.Tick += (sender, e) => Interlocked.Increment(ref ticks);
+            timer.Tick += (sender, e) => { ticking = Thread.CurrentThread; Interlocked.Increment(ref ticks); };
             timer.Start();
             var clock = Stopwatch.StartNew();
             while (Volatile.Read(ref ticks) < 5 && clock.ElapsedMilliseconds < 10000)
@@ -23,6 +25,23 @@ namespace Tests
             int afterStop = Volatile.Read(ref ticks);
             Thread.Sleep(500);
             Assert.Equal(afterStop, Volatile.Read(ref ticks));
+            Assert.True(ticking.Join(1000));
+        }
+
+        [Fact]
+        public void StartAfterStopTicksOnOneThread()
+        {
+            var threads = new ConcurrentDictionary<int, bool>();
+            var timer = new HighResolutionTimer { Interval = 10 };
+            timer.Start();
+            Thread.Sleep(100);
+            timer.Stop();
+            timer.Start();
+            Thread.Sleep(100);
+            timer.Tick += (sender, e) => threads[Thread.CurrentThread.ManagedThreadId] = true;
+            Thread.Sleep(300);
+            timer.Stop();
+            Assert.Single(threads);
         }
     }
 }

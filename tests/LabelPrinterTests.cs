@@ -29,12 +29,15 @@ namespace Tests
         }
 
         [Fact]
-        public void InitAndClose()
+        public void InitAndCloseAndInitAgain()
         {
+            Assert.True(printer.InitPrinter());
             Assert.True(printer.InitPrinter());
             Assert.True(printer.PrinterReady);
             Assert.True(printer.ClosePrinter());
-            Assert.Equal(new[] { "SetUsbportauto", "SetInit", "SetClose" }, Paper());
+            Assert.False(printer.PrinterReady);
+            Assert.True(printer.InitPrinter());
+            Assert.Equal(new[] { "SetUsbportauto", "SetInit", "SetClose", "SetUsbportauto", "SetInit" }, Paper());
         }
 
         [Fact]

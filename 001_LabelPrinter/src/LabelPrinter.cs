@@ -193,7 +193,11 @@ namespace LabelPrinter
                         return false;
                 }//if(m_iInit != 0)
                 else
-                    return false;
+                {
+                    // Already initialised: the printer stays ready without a new SetInit.
+                    _PrinterReady = true;
+                    return true;
+                }
             }
             catch
             {
@@ -203,6 +207,9 @@ namespace LabelPrinter
 
         public bool ClosePrinter()
         {
+            // After closing, printing is refused and the next InitPrinter initialises again.
+            _PrinterReady = false;
+            m_iInit = -1;
             return SetClose()==0;
         }
 

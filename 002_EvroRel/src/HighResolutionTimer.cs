@@ -8,6 +8,7 @@ namespace EvroRel
     {
         private readonly Stopwatch stopwatch = new Stopwatch();
         private long intervalInTicks;
+        private volatile Thread timerThread;
 
         public event EventHandler Tick;
 
@@ -31,12 +32,14 @@ namespace EvroRel
             stopwatch.Start();
             Thread thread = new Thread(TimerThread);
             thread.IsBackground = true;
+            timerThread = thread;
             thread.Start();
         }
 
         public void Stop()
         {
             stopwatch.Stop();
+            timerThread = null;
         }
 
         private void TimerThread()
@@ -44,7 +47,8 @@ namespace EvroRel
             // The first tick falls one interval after the thread starts, not immediately.
             long nextTick = stopwatch.ElapsedTicks + intervalInTicks;
 
-            while (true)
+            // Runs until Stop, or a later Start, hands the timer to no thread or to another one.
+            while (timerThread == Thread.CurrentThread)
             {
                 long remaining = nextTick - stopwatch.ElapsedTicks;
                 if (remaining <= 0)
