@@ -180,14 +180,7 @@ namespace LabelPrinter
                     if (m_iInit == 0)
                     {
                         _PrinterReady = true;
-                        try
-                        {
-                            return true;
-                        }
-                        catch
-                        {
-                            return false;
-                        }
+                        return true;
                     }
                     else
                         return false;
